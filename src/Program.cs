@@ -24,15 +24,15 @@ namespace Convert32BMP {
             // The copy is written beside the source, with "32_" prefixed to its name.
             string sdest = Path.Combine(dir, fname);
 
-            using (var fsin = Image.FromFile(sbmp)) {
-                int w = fsin.Width;
-                int h = fsin.Height;
+            using (var imgsrc = Image.FromFile(sbmp)) {
+                int w = imgsrc.Width;
+                int h = imgsrc.Height;
 
                 using (var img = new Bitmap(w, h, PixelFormat.Format32bppArgb)) {
                     using (var gphcs = Graphics.FromImage(img)) {
                         // Redrawing onto a new 32bpp ARGB bitmap adds an alpha channel a 24-bit
                         // source lacks.
-                        gphcs.DrawImage(fsin, new Rectangle(0, 0, w, h));
+                        gphcs.DrawImage(imgsrc, new Rectangle(0, 0, w, h));
                     }
 
                     try {
