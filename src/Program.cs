@@ -36,7 +36,6 @@ namespace Convert32BMP {
                     }
 
                     try {
-                      
                         // The parameterless overload takes the bottom-left pixel as the background
                         // colour, so every pixel matching it exactly becomes transparent.
                         img.MakeTransparent();
