@@ -36,9 +36,9 @@ namespace Convert32BMP {
                     }
 
                     try {
-                        // The parameterless overload takes the bottom-left pixel as the background
+                        // The bottom-left pixel is taken as the background
                         // colour, so every pixel matching it exactly becomes transparent.
-                        img.MakeTransparent();
+                        img.MakeTransparent(img.GetPixel(0, h - 1));
 
                         // Only a ".png" name, in any case, is saved as PNG; every other extension
                         // is written as BMP.

@@ -26,12 +26,12 @@ namespace Convert32BMP.Tests {
             return output.ToString();
         }
 
-        // A 24-bit source one row high: the background at the left, another colour beside it.
+        // A 24-bit source one column wide: the background at the bottom, another colour above it.
         string MakeSource(string name) {
             string path = Path.Combine(dir, name);
-            using (var bmp = new Bitmap(2, 1, PixelFormat.Format24bppRgb)) {
-                bmp.SetPixel(0, 0, Color.White);
-                bmp.SetPixel(1, 0, Mark);
+            using (var bmp = new Bitmap(1, 2, PixelFormat.Format24bppRgb)) {
+                bmp.SetPixel(0, 0, Mark);
+                bmp.SetPixel(0, 1, Color.White);
                 bmp.Save(path, ImageFormat.Bmp);
             }
             return path;
@@ -64,8 +64,8 @@ namespace Convert32BMP.Tests {
 
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, File.ReadAllBytes(dest).Take(4));
             using (var img = new Bitmap(dest)) {
-                Assert.Equal(0, img.GetPixel(0, 0).A);
-                Assert.Equal(Mark.ToArgb(), img.GetPixel(1, 0).ToArgb());
+                Assert.Equal(0, img.GetPixel(0, 1).A);
+                Assert.Equal(Mark.ToArgb(), img.GetPixel(0, 0).ToArgb());
             }
         }
 
